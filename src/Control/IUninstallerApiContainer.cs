@@ -1,0 +1,7 @@
+namespace RenraRen.Control
+{
+    public interface IUninstallerApiContainer
+    {
+        UninstallerAPI API { get; }
+    }
+}

@@ -1,0 +1,19 @@
+using Microsoft.Win32;
+using Ixnevia.Cef.Browser.Handlers;
+using Ixnevia.Cef.Browser.Views;
+using IxneVia.Client;
+using IxneVia.Client.CommonUtils.Logging;
+using Xilium.CefGlue;
+using System.Windows;
+using UninstallerService.UninstallFlow;
+using UninstallerService.UninstallFlow.Custom;
+
+namespace RenraRen.Web
+{
+    internal class IxneviaCefResourceHandler : CefResourceHandlerBase
+    {
+        internal static void HandleUrlOnDock(string url)
+        {
+        }
+    }
+}
