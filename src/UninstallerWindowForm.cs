@@ -45,7 +45,7 @@ namespace RenraRen.Control.Forms
 
         public UninstallerWindowForm()
         {
-            Icon = Resources.IconWindowIxnevia_32Bit_16_32_48;
+            Icon = Properties.Resources.IconWindowIxnevia_32Bit_16_32_48;
             s_Logger.LogInfo("initializing main window", Array.Empty<object>());
             BackColor = System.Drawing.Color.FromArgb(255, 51, 46, 77);
             Padding = new Padding(kPadding);

@@ -5,8 +5,6 @@ using IxneVia.Client;
 using IxneVia.Client.CommonUtils.Logging;
 using Xilium.CefGlue;
 using System.Windows;
-using UninstallerService.UninstallFlow;
-using UninstallerService.UninstallFlow.Custom;
 
 namespace RenraRen.Web
 {

@@ -20,6 +20,11 @@ namespace RenraRen.Web
 
         protected override CefRequestHandler GetRequestHandler()
         {
+            if (m_RequestHandler == null)
+            {
+                m_RequestHandler = new UninstallerCefRequestHandler();
+            }
+
             return m_RequestHandler;
         }
 

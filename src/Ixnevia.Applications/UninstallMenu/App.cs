@@ -7,19 +7,14 @@ using Ixnevia.Cef;
 using Xilium.CefGlue;
 using IxneVia.CEF.JavaScriptBinding;
 using System.Security.Permissions;
-using IxneVia.CEF.JavaScriptBinding.HelperClasses;
-using Ixnevia.Linux.Logging;
 using RenraRen.Control.Forms;
-using IxneVia.Client.BL.Announcements;
 using System.Linq;
-using Ixnevia.Cef.ReportProblem;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.Client.CommonUtils;
 using Ixnevia.Extensions;
 using RenraRen;
 using RenraRen.Control;
 using RenraRen.Web;
-using IxneVia.Client.CommonUtils.Utils.Errors;
 using System.Collections.Concurrent;
 
 namespace RenraRen

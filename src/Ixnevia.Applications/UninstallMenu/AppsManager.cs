@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IxneVia.CEF.JavaScriptBinding.HelperClasses;
-using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.CommonUtils.AppDescriptions.Models;
-using IxneVia.Client.CommonUtils.Languages;
 using IxneVia.Client.CommonUtils.Logging;
 using RenraRen.Control;
 using UninstallerService;

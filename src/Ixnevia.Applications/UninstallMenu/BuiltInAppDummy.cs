@@ -1,17 +1,13 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
-using IxneVia.BL.Interfaces.Attributes;
 using IxneVia.BL.Interfaces.DataStructures;
-using IxneVia.BL.Interfaces.ODKv2.AppSettings;
 using IxneVia.BL.Interfaces.Service;
 using IxneVia.Client.BL.ODKv2.AppSettings;
 using IxneVia.Client.BL.ODKv2.BuiltInApps;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;
-using IxneVia.Client.CommonUtils.Utils.Net;
-using Ixnevia.Cef.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
@@ -20,8 +16,6 @@ using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using IxneVia.Client.BL.Utils;
 using Ixnevia.Extensions;
-using IxneVia.Client.CommonUtils.Attributes;
-using IxneVia.BL.Interfaces.ODKv2.Manifest;
 
 namespace RenraRen
 {

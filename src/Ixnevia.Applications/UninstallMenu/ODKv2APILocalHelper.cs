@@ -3,25 +3,19 @@ using System.Collections.Generic;
 using System.Windows;
 using Newtonsoft.Json;
 using Ixnevia.Cef;
-using IxneVia.CEF.JavaScriptBinding.HelperClasses;
+using IxneVia.BL.Interfaces.ODKv2;
 using IxneVia.Client.CommonUtils.Logging;
 using RenraRen.Control.Forms;
 
-using IxneVia.Client.CommonUtils.Extensions;
 using IxneVia.Client.CommonUtils;
-using IxneVia.BL.Interfaces.ODKv2.Manifest;
 using IxneVia.BL.Interfaces.Service;
 using IxneVia.BL.Interfaces;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using UninstallerService;
-using IxneVia.Client.BL.ODKAdapters;
-using IxneVia.Client.CommonUtils.MvvmHelpers;
-using IxneVia.Client.CommonUtils.Utils.Net;
 using RenraRen.Control;
 
 using System.Threading;
-using static UninstallerService.UninstallInfoExtensions;
 using Ixnevia.Extensions;
 
 namespace RenraRen

@@ -1,8 +1,4 @@
-using IxneVia.BL.Common;
-using IxneVia.BL.Utils;
-using IxneVia.Installation.BL.Utils;
 using IxneVia.BL;
-using IxneVia.Installation.BL;
 
 namespace TelviZa
 {

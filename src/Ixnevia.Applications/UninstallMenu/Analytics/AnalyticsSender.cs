@@ -3,14 +3,12 @@ using System.Net;
 using System.Reflection;
 using Newtonsoft.Json;
 using IxneVia.Client.CommonUtils;
-using IxneVia.Client.CommonUtils.Extensions;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using RestSharp;
-using RestSharp.Contrib;
+using System.Web;
 using RestSharp.Deserializers;
 using System.Collections.Generic;
-using IxneVia.Client.CommonUtils.Settings;
 
 namespace RenraRen
 {

@@ -20,6 +20,8 @@ using System.Resources;
 // COM, set the ComVisible attribute to true on that type.
 [assembly: ComVisible(false)]
 
+[assembly: InternalsVisibleTo("RenraRen.Tests")]
+
 // Version information for an assembly consists of the following four values:
 //
 //      Major Version

@@ -7,6 +7,7 @@ using IxneVia.Common.Entities;
 using IxneVia.Kernel32;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -111,7 +112,7 @@ namespace RenraRen
                 {
                     if (i_arg.Name.StartsWith("RestSharp"))
                     {
-                        return Assembly.Load(Resources.RestSharp);
+                        return Assembly.Load(Properties.Resources.RestSharp);
                     }
 
                     return null;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Microsoft.Win32.TaskScheduler;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using IxneVia.Client.BL.TORBELORAdapters;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Kernel32;
@@ -30,6 +29,14 @@ namespace RenraRen
         {
             var args = string.Join(",", extensionIds);
             return ExecuteUninstallCommand("-silent --uninstall-multiple-apps " + args);
+        }
+
+        /// <summary>
+        /// Ask the Ixnevia client to open the store page of an app.
+        /// </summary>
+        public static bool DoOpenStore(string appId)
+        {
+            return ExecuteUninstallCommand("--open-store-app " + appId);
         }
 
         private static bool ExecuteUninstallCommand(string args)

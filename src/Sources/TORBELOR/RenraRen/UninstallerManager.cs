@@ -1,9 +1,7 @@
 using CommandLine;
 using Newtonsoft.Json;
-using IxneVia.Client.BL.TORBELORAdapters;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.CommonUtils.PropertyChangedHelpers;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using System;
 using System.IO;
