@@ -12,6 +12,7 @@ namespace RenraRen.Web
     {
         internal static void HandleUrlOnDock(string url)
         {
+            UninstallSurveyLauncher.LaunchUrl(url);
         }
     }
 }

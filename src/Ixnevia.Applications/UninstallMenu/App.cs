@@ -102,6 +102,7 @@ namespace RenraRen
         {
             try
             {
+                CrashHelper.SaveException(ex, "UnhandledException");
             }
             finally
             {
