@@ -35,10 +35,11 @@ namespace RenraRen.Tests
         {
             AppDomain.CurrentDomain.AssemblyResolve += resolveWpfWindowState;
 
-            // a rundll32 that records the URL it is asked to open
+            // rundll32 is the stand-in in stubs/, its output recorded
+            var stubs = Path.GetFullPath(Path.Combine(ProgramFolder, "..", "..", "..", "..", "stubs"));
             var bin = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "renraren-tests-" + Process.GetCurrentProcess().Id)).FullName;
             s_Rundll32Log = Path.Combine(bin, "rundll32.log");
-            File.WriteAllText(Path.Combine(bin, "rundll32"), $"#!/bin/sh\necho \"$2\" >> '{s_Rundll32Log}'\n");
+            File.WriteAllText(Path.Combine(bin, "rundll32"), $"#!/bin/sh\nexec '{stubs}/rundll32' \"$@\" >> '{s_Rundll32Log}'\n");
             Process.Start("chmod", "+x " + Path.Combine(bin, "rundll32")).WaitForExit();
             Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
         }
@@ -67,7 +68,7 @@ namespace RenraRen.Tests
             do
             {
                 System.Threading.Thread.Sleep(50);
-                urls = File.Exists(s_Rundll32Log) ? File.ReadAllLines(s_Rundll32Log) : new string[0];
+                urls = File.Exists(s_Rundll32Log) ? File.ReadAllLines(s_Rundll32Log).Select(line => line.Replace("rundll32: open ", "")).ToArray() : new string[0];
             }
             while (urls.Length < count && watch.ElapsedMilliseconds < 3000);
             return urls;
