@@ -25,8 +25,8 @@ namespace RenraRen.Tests
 
             Assert.Equal(new[]
             {
-                "https://www.ixnevia.com/pages/uninstall-success/?partnerId=3305&userId=bob&muid=m-1&muidV2=m-2",
-                "https://survey.example.com/?from=page&partnerId=3305&userId=bob&muid=m-1&muidV2=m-2"
+                "https://survey.example.com/?from=page&partnerId=3305&userId=bob&muid=m-1&muidV2=m-2",
+                "https://www.ixnevia.com/pages/uninstall-success/?partnerId=3305&userId=bob&muid=m-1&muidV2=m-2"
             }, OpenedUrls(2));
         }
 

@@ -60,7 +60,7 @@ namespace RenraRen.Tests
 
         protected static string AppDataFolder => Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "Ixnevia");
 
-        /// <summary>The URLs handed to rundll32, once <paramref name="count"/> are there or a while has passed.</summary>
+        /// <summary>The URLs handed to rundll32 (in order: the processes may end in any order), once <paramref name="count"/> are there or a while has passed.</summary>
         protected static string[] OpenedUrls(int count)
         {
             string[] urls = null;
@@ -71,7 +71,7 @@ namespace RenraRen.Tests
                 urls = File.Exists(s_Rundll32Log) ? File.ReadAllLines(s_Rundll32Log).Select(line => line.Replace("rundll32: open ", "")).ToArray() : new string[0];
             }
             while (urls.Length < count && watch.ElapsedMilliseconds < 3000);
-            return urls;
+            return urls.OrderBy(url => url, StringComparer.Ordinal).ToArray();
         }
 
         protected static void SetRegistryValue(RegistryKey root, string subKey, string name, object value)
