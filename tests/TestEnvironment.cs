@@ -64,14 +64,8 @@ namespace RenraRen.Tests
         protected static string[] OpenedUrls(int count)
         {
             string[] urls = null;
-            var watch = Stopwatch.StartNew();
-            do
-            {
-                System.Threading.Thread.Sleep(50);
-                urls = File.Exists(s_Rundll32Log) ? File.ReadAllLines(s_Rundll32Log).Select(line => line.Replace("rundll32: open ", "")).ToArray() : new string[0];
-            }
-            while (urls.Length < count && watch.ElapsedMilliseconds < 3000);
-            return urls.OrderBy(url => url, StringComparer.Ordinal).ToArray();
+            PumpMessages(() => (urls = File.Exists(s_Rundll32Log) ? File.ReadAllLines(s_Rundll32Log) : new string[0]).Length >= count);
+            return urls.Select(line => line.Replace("rundll32: open ", "")).OrderBy(url => url, StringComparer.Ordinal).ToArray();
         }
 
         protected static void SetRegistryValue(RegistryKey root, string subKey, string name, object value)
