@@ -184,7 +184,7 @@ namespace RenraRen.Control.Forms
         {
             UninstallerManager.Instance.SetShouldUninstallAfterClosed(false, url, true);
             Hide();
-            UninstallSurveyLauncher.Launch(null);
+            UninstallSurveyLauncher.Launch(url);
         }
 
         public void Close(bool i_Uninstall, string url = null)

@@ -93,6 +93,19 @@ namespace RenraRen.Tests
         }
 
         [Fact]
+        public void SimulateCloseHidesTheWindowAndOpensTheGivenSurveyAtOnce()
+        {
+            var app = new FakeUninstallMenuApp();
+            var window = StartUninstaller(app);
+
+            window.SimulateClose("https://survey.example.com/bye");
+
+            Assert.False(window.Visible);
+            Assert.True(app.ShouldSkipSurvey);
+            Assert.StartsWith("https://survey.example.com/bye?partnerId=", OpenedUrls(1)[0]);
+        }
+
+        [Fact]
         public void MinimizeWindowMinimizesTheWindow()
         {
             var window = StartUninstaller(new FakeUninstallMenuApp());

@@ -462,7 +462,7 @@ namespace RenraRen
             int sessionsRetrieved = WTSEnumerateSessions(IntPtr.Zero, 0, 1, ref sesEnumPtr, ref sesEnumCount);
 
             int dataSize = Marshal.SizeOf(typeof(WTS_SESSION_INFO));
-            int current = (int)sesEnumPtr;
+            long current = (long)sesEnumPtr;
 
             if (sessionsRetrieved != 0)
             {

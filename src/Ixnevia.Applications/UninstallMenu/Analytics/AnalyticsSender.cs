@@ -99,7 +99,7 @@ namespace RenraRen
 
         private void SendTracking(eIxneviaTracking trackEvent, string extra, int? value)
         {
-            s_Logger.LogInfo("Sending tracking: {0}", "event");
+            s_Logger.LogInfo("Sending tracking: {0}", trackEvent);
 
             RestClient client = new RestClient(kTrackingBaseUrl);
 
