@@ -46,7 +46,7 @@ namespace RenraRen.Control.Forms
         public UninstallerWindowForm()
         {
             Icon = Properties.Resources.IconWindowIxnevia_32Bit_16_32_48;
-            s_Logger.LogInfo("initializing main window", Array.Empty<object>());
+            s_Logger.LogInfo("initializing main window");
             BackColor = System.Drawing.Color.FromArgb(255, 51, 46, 77);
             Padding = new Padding(kPadding);
             Dispatcher = Dispatcher.CurrentDispatcher;

@@ -12,7 +12,7 @@ namespace RenraRen.Web
 
         protected override void OnRenderProcessTerminated(CefBrowser browser, CefTerminationStatus status, int errorCode, string errorString)
         {
-            s_Logger.LogWarning("Renderer terminated. reason: " + status.ToString(), Array.Empty<object>());
+            s_Logger.LogWarning("Renderer terminated. reason: " + status);
             browser.Dispose();
             handleRenderProcessClosed();
         }

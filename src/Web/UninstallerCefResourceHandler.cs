@@ -36,17 +36,17 @@ namespace RenraRen.Web
         private bool handleFileResourceUrl(CefRequest request, Uri uri, CefCallback callback)
         {
             string path = null;
-            string text = uri.LocalPath.Substring(1, uri.LocalPath.Length - 1).Replace('/', System.IO.Path.DirectorySeparatorChar);
+            string relativePath = uri.LocalPath.Substring(1).Replace('/', Path.DirectorySeparatorChar);
             try
             {
-                path = System.IO.Path.Combine(UninstallerManager.Instance.UnInstallerVersionPath, uri.Host + System.IO.Path.DirectorySeparatorChar + text);
+                path = Path.Combine(UninstallerManager.Instance.UnInstallerVersionPath, uri.Host + Path.DirectorySeparatorChar + relativePath);
             }
-            catch (Exception arg)
+            catch (Exception ex)
             {
-                s_Logger.LogError($"Error while trying to handle UninstallMenu file resource url for url: {uri}. {arg}", Array.Empty<object>());
-                s_Logger.LogError("handleFileResourceUrl - IN EXCEPTION - path1: " + UninstallerManager.Instance.UnInstallerVersionPath, Array.Empty<object>());
-                s_Logger.LogError("handleFileResourceUrl - IN EXCEPTION - path2 a: " + uri.Host, Array.Empty<object>());
-                s_Logger.LogError("handleFileResourceUrl - IN EXCEPTION - path2 b: " + text, Array.Empty<object>());
+                s_Logger.LogError($"Error while trying to handle UninstallMenu file resource url for url: {uri}. {ex}");
+                s_Logger.LogError("handleFileResourceUrl - IN EXCEPTION - path1: " + UninstallerManager.Instance.UnInstallerVersionPath);
+                s_Logger.LogError("handleFileResourceUrl - IN EXCEPTION - path2 a: " + uri.Host);
+                s_Logger.LogError("handleFileResourceUrl - IN EXCEPTION - path2 b: " + relativePath);
                 return false;
             }
 
@@ -54,11 +54,11 @@ namespace RenraRen.Web
             {
                 if (request.ResourceType == CefResourceType.Image)
                 {
-                    string extension = System.IO.Path.GetExtension(path);
+                    string extension = Path.GetExtension(path);
                     if (!string.IsNullOrEmpty(extension))
                     {
                         extension = extension.Substring(1);
-                        m_MimeType = ((extension == "svg") ? "image/svg+xml" : ("image/" + extension));
+                        m_MimeType = extension == "svg" ? "image/svg+xml" : "image/" + extension;
                     }
                 }
 
@@ -85,17 +85,17 @@ namespace RenraRen.Web
             {
                 if (uri.Segments.Length >= 3)
                 {
-                    string text = uri.Segments[1].Remove(uri.Segments[1].Length - 1);
-                    string text2 = System.IO.Path.Combine(System.IO.Path.Combine(HelperCommonConfiguration.IxneviaAppDataFolder, "DockIconsCache"), "DockIcon_" + text + "_64_Over.png");
-                    if (!File.Exists(text2))
+                    string gameId = uri.Segments[1].Remove(uri.Segments[1].Length - 1);
+                    string iconPath = Path.Combine(Path.Combine(HelperCommonConfiguration.IxneviaAppDataFolder, "DockIconsCache"), "DockIcon_" + gameId + "_64_Over.png");
+                    if (!File.Exists(iconPath))
                     {
-                        text2 = System.IO.Path.Combine(System.IO.Path.Combine(HelperCommonConfiguration.IxneviaAppDataFolder, "DockIconsCache"), "DockIcon_" + text + "_Over.bmp");
+                        iconPath = Path.Combine(Path.Combine(HelperCommonConfiguration.IxneviaAppDataFolder, "DockIconsCache"), "DockIcon_" + gameId + "_Over.bmp");
                     }
 
-                    if (File.Exists(text2))
+                    if (File.Exists(iconPath))
                     {
                         m_MimeType = "image/png";
-                        m_ResponseStream = File.OpenRead(text2);
+                        m_ResponseStream = File.OpenRead(iconPath);
                         callback.Continue();
                         return true;
                     }
