@@ -1,3 +1,4 @@
+using Ixnevia.Client;
 using IxneVia.Client.CommonUtils.Logging;
 using System;
 
@@ -7,7 +8,7 @@ namespace RenraRen
     {
         public static void SaveException(Exception i_Exception, string i_SubSystem, string i_ExceptionHash = null)
         {
-            CrashExceptionsHandler.SaveException(i_Exception, i_SubSystem, "0.300.0.11", "Uninstaller", null, "", i_ExceptionHash);
+            CrashExceptionsHandler.SaveException(i_Exception, i_SubSystem, VersionNumber.VERSION_NUMBER, "Uninstaller", null, "", i_ExceptionHash);
         }
     }
 }
