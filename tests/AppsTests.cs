@@ -40,8 +40,8 @@ namespace RenraRen.Tests
             Assert.Equal(new[] { "Installed BuiltIn", "Installed", "Downloaded" }, extensions.Select(e => e.DisplayName));
             Assert.Equal("1.10.0", extensions[1].Metadata.Version.ToString());
             Assert.Equal(new[] { true, true, false }, extensions.Select(e => e.IsInstalled));
-            Assert.True(AppsManager.Instance.IsExtensionInsalled(installed));
-            Assert.False(AppsManager.Instance.IsExtensionInsalled(downloaded));
+            Assert.True(AppsManager.Instance.IsExtensionInstalled(installed));
+            Assert.False(AppsManager.Instance.IsExtensionInstalled(downloaded));
         }
 
         [Fact]

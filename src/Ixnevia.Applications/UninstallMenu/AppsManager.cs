@@ -230,7 +230,7 @@ namespace RenraRen
             return m_Extensions?.ToArray();
         }
 
-        public bool IsExtensionInsalled(string uid)
+        public bool IsExtensionInstalled(string uid)
         {
             if (m_Extensions == null)
                 return false;
