@@ -88,7 +88,7 @@ namespace RenraRen
 
         public void SetShouldUninstallAfterClosed(bool i_ShouldUninstallAfterClosed, string url = null, bool skipSurvey = false)
         {
-            s_Logger.LogInfo(string.Format("set Uninstall options [uninstall:{0}, url:{1}", i_ShouldUninstallAfterClosed, url?.ToString() ?? "null"));
+            s_Logger.LogInfo(string.Format("set Uninstall options [uninstall:{0}, url:{1}", i_ShouldUninstallAfterClosed, url ?? "null"));
             m_UninstallMenuApp.ShouldUninstallOnShutdown = i_ShouldUninstallAfterClosed;
             m_UninstallMenuApp.UrlOverride = url;
             m_UninstallMenuApp.ShouldSkipSurvey |= skipSurvey;

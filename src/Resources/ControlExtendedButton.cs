@@ -4,7 +4,7 @@ namespace RenraRen.Resources
 {
     public class ControlExtendedButton : System.Windows.Controls.Button
     {
-        public static System.Type s_ThisType = typeof(RenraRen.Resources.ControlExtendedButton);
+        public static System.Type s_ThisType = typeof(ControlExtendedButton);
 
         public static readonly DependencyProperty StyleIconProperty =
           DependencyProperty.Register("StyleIcon", typeof(Style), s_ThisType);

@@ -256,7 +256,7 @@ namespace IxneVia.Client.BL.Utils
             int sumOfBytes = 0;
             foreach (byte b in hash)
             {
-                sumOfBytes += (int)b;
+                sumOfBytes += b;
             }
 
             return (sumOfBytes % 100);

@@ -16,7 +16,7 @@ namespace RenraRen
             int partnerIDFetched = 0;
             if (!string.IsNullOrEmpty(keyvalue))
             {
-                Int32.TryParse(keyvalue.ToString(), out partnerIDFetched);
+                Int32.TryParse(keyvalue, out partnerIDFetched);
             }
             return partnerIDFetched;
         }

@@ -49,7 +49,6 @@ namespace RenraRen
                 Version = new Version(version);
             }
 
-            m_ExtensionId = uid;
             Description = (string)meta["description"];
             GameTargeting = new GameTargetingData()
             {
@@ -78,22 +77,18 @@ namespace RenraRen
                 return;
             }
 
-
+            try
             {
-                
-                try
+                string potentialPath = Path.Combine(PathOnDisk, LauncherIconName);
+                if (!File.Exists(potentialPath))
                 {
-                    string PotentialPath = Path.Combine(PathOnDisk, LauncherIconName);
-                    if (!File.Exists(PotentialPath))
-                    {
-                        m_LauncherIcon = null;
-                        return;
-                    }
-                }
-                catch
-                {
+                    m_LauncherIcon = null;
                     return;
                 }
+            }
+            catch
+            {
+                return;
             }
             m_LauncherIcon = new Pair<string, string>() { A = PathOnDisk, B = LauncherIconName };
         }

@@ -70,8 +70,7 @@ namespace RenraRen
                 PartnerName += " (powered by Ixnevia)";
             }
 
-            Action send = () => SendAnalytics(AnalyticsWindowOpen);
-            send();
+            SendAnalytics(AnalyticsWindowOpen);
 
             this.Loaded += MainWindow_Loaded;
         }
@@ -110,11 +109,11 @@ namespace RenraRen
                 uriArguments = uriArguments + "partnerId=" + registryPartnerId;
 
                 // Got this from http://stackoverflow.com/questions/5972893/how-can-i-launch-a-browser-from-c-net-in-windows-7-that-works-properly
-                System.Diagnostics.Process shLockprocess = new System.Diagnostics.Process();
-                shLockprocess.StartInfo.Arguments = "url.dll,FileProtocolHandler " + uriArguments;
-                shLockprocess.StartInfo.FileName = "rundll32";
-                shLockprocess.StartInfo.UseShellExecute = false;
-                shLockprocess.Start();
+                Process process = new Process();
+                process.StartInfo.Arguments = "url.dll,FileProtocolHandler " + uriArguments;
+                process.StartInfo.FileName = "rundll32";
+                process.StartInfo.UseShellExecute = false;
+                process.Start();
             }
             catch (Exception)
             {
