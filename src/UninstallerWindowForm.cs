@@ -223,7 +223,7 @@ namespace RenraRen.Control.Forms
                 return;
             }
 
-            ConcludeUninstallChoice(false, null);
+            Close(false, null);
         }
 
         private void ConcludeUninstallChoice(bool i_Uninstall, string url = null)

@@ -72,10 +72,13 @@ namespace RenraRen.Tests
 
             app.ShouldUninstallOnShutdown = true;
             window = StartUninstaller(app);
+            bool? closeCancelled = null;
+            window.Closing += (sender, e) => closeCancelled = e.Cancel;
             Record.Exception(() => browserOf(window).TerminateRenderer());
 
             Assert.False(app.ShouldUninstallOnShutdown);
             Assert.False(window.Visible);
+            Assert.False(closeCancelled);
         }
 
         [Fact]
