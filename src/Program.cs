@@ -57,8 +57,9 @@ namespace RenraRen
                 App app = new App();
                 app.Run();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                s_Logger.LogErrorEx("Uninstaller failed", ex);
                 UninstallSurveyLauncher.Launch();
                 return 1;
             }

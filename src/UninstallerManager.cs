@@ -5,6 +5,7 @@ using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 namespace RenraRen
@@ -43,7 +44,7 @@ namespace RenraRen
             {
                 new Parser(x => x.IgnoreUnknownArguments = true).ParseArguments<UninstallerOptions>(Environment.GetCommandLineArgs())
                 .WithParsed(x => options = x)
-                .WithNotParsed(x => { s_Logger.LogWarning("Failed to parse uninstaller cmd line args" + x.ToString()); });
+                .WithNotParsed(x => { s_Logger.LogWarning("Failed to parse uninstaller cmd line args: " + string.Join(", ", x.Select(e => e.Tag))); });
 
                 DirectUninstallApp = options.ExtensionId;
 

@@ -50,6 +50,7 @@ namespace RenraRen
             }
             catch (Exception ex)
             {
+                s_Logger.LogErrorEx("Failed to initialize the uninstaller", ex);
                 ShutdownAndUninstall();
             }
         }
