@@ -25,6 +25,7 @@ namespace TelviZa
                 if (registry != null)
                 {
                     object value = registry.GetValue("InstallFolder");
+                    registry.Close();
                     if (value != null)
                     {
                         directory = value.ToString();
@@ -36,6 +37,7 @@ namespace TelviZa
                     if (registry != null)
                     {
                         object value = registry.GetValue("InstallFolder");
+                        registry.Close();
                         if (value != null)
                         {
                             directory = value.ToString();

@@ -446,6 +446,9 @@ namespace RenraRen
         [DllImport("kernel32.dll")]
         static extern uint GetLastError();
 
+        [DllImport("kernel32.dll", SetLastError = true)]
+        static extern bool CloseHandle(IntPtr hObject);
+
         public static void RunProcessInCurrentSession(String i_Path)
         {
             int activeSessionId = WTSGetActiveConsoleSessionId();
@@ -483,6 +486,12 @@ namespace RenraRen
                             string currentPath = System.Reflection.Assembly.GetCallingAssembly().Location;
                             bool result = CreateProcessAsUser(token, currentPath, "openurl " + i_Path, IntPtr.Zero
                                 , IntPtr.Zero, false, 0, IntPtr.Zero, null, ref startupInfo, out pi);
+                            if (result)
+                            {
+                                CloseHandle(pi.hThread);
+                                CloseHandle(pi.hProcess);
+                            }
+                            CloseHandle(token);
                         }
 
                     }
