@@ -239,11 +239,13 @@ namespace IxneVia.Client.BL.Utils
                 NetworkInterface[] nics = NetworkInterface.GetAllNetworkInterfaces();
                 foreach (NetworkInterface nic in nics)
                 {
-                    if (nic.OperationalStatus == OperationalStatus.Up)
+                    string address = nic.GetPhysicalAddress().ToString();
+                    if (address.Length > 0 && (baseString.Length == 0 || string.CompareOrdinal(address, baseString) < 0))
                     {
-                        baseString = nic.GetPhysicalAddress().ToString() + Environment.MachineName + Environment.UserName;
+                        baseString = address;
                     }
                 }
+                baseString += Environment.MachineName + Environment.UserName;
             }
             catch (Exception)
             {
